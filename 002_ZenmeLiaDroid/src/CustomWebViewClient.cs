@@ -1,0 +1,49 @@
+namespace ZenmeLia.Droid
+{
+    using XLabs.Forms.Controls;
+
+
+	using Android.Content;
+	using Android.Webkit;
+	using Android.Runtime;
+	using Android.App;
+	using Android.Graphics;
+	using Android.Provider;
+	using Android.Net;
+	using Xamarin.Forms;
+	using Xamarin.Essentials;
+
+	using Android.Content.PM;
+
+	using AndroidX.Core.Content;
+	using Java.IO;
+	using Android.Content.Res;
+	using Android.Util;
+	using Android.Content.PM;
+	using Android.Widget;
+	using ZenmeLia.Controls;
+
+	/// <summary>
+	/// WebView client that reports each finished page load to the CustomHybridWebView element.
+	/// </summary>
+	public class CustomWebViewClient : HybridWebViewRenderer.Client
+    {
+		HybridWebViewRenderer tempWebHybrid;
+		public CustomWebViewClient(HybridWebViewRenderer webHybrid) : base(webHybrid)
+		{
+			tempWebHybrid = webHybrid;
+		}
+
+		public override void OnPageFinished(Android.Webkit.WebView view, string url)
+		{
+			base.OnPageFinished(view, url);
+			// Only the custom renderer's element is a CustomHybridWebView. The null-conditional
+			// skips an element of another type or none.
+			if (tempWebHybrid is CustomHybridWebViewRenderer) 
+			{
+				var phoneHybridWebView = tempWebHybrid.Element as CustomHybridWebView;
+				phoneHybridWebView?.CallAndroidPageFinishLoaded(url);
+			}
+		}
+	}
+}
