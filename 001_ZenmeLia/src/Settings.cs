@@ -13,7 +13,8 @@ namespace ZenmeLia
         public const string NotificationUrl = "https://member.loyalty-portal.example?app=mobile&v=1.3&t={0}&qdata={1}";
 
 
-        public const string CRMAPIURL = "https://studio.loyalty-portal.example/api2/LoyaltyService.svc/";
+        // The CRMAPIURL environment variable points the app at another CRM, such as a stand-in on this machine.
+        public static readonly string CRMAPIURL = System.Environment.GetEnvironmentVariable("CRMAPIURL") ?? "https://studio.loyalty-portal.example/api2/LoyaltyService.svc/";
         public const string POST = "POST";
         public const string GET = "GET";
 

@@ -8,6 +8,8 @@ using Android.Provider;
 using ZenmeLia.Interface;
 using ZenmeLia.Model;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ZenmeLia.Droid.ContactServiceImplementation))]
+
 namespace ZenmeLia.Droid
 {
     public class ContactServiceImplementation : IContactService

@@ -26,7 +26,6 @@ namespace ZenmeLia.Droid
 	using Android.Webkit;
 	using Android.Runtime;
 	using Android.App;
-	using Android.Graphics;
 	using Android.OS;
 	using Android.Provider;
 	using Android.Net;
@@ -35,14 +34,12 @@ namespace ZenmeLia.Droid
 
 	using Android.Content.PM;
 
-	using AndroidX.Core.Content;
 	using Java.IO;
 	using Android.Content.Res;
 	using Android.Util;
 	using Android.Content.PM;
 	using Android.Widget;
 	using ZenmeLia.Controls;
-	using Android.Graphics;
 	using Xamarin.Forms.Platform.Android;
     using Android.Views;
 

@@ -5,13 +5,11 @@ using Android.App;
 using Android.Content.PM;
 using Android.OS;
 using Android.Runtime;
-using AndroidX.Core.Content;
 using Plugin.CurrentActivity;
 using Xamarin.Forms;
 using Acr.UserDialogs;
 using Xamarin.Essentials;
 using ZenmeLia.Helpers;
-using Plugin.Permissions.Abstractions;
 using Xamarin.Essentials;
 
 namespace ZenmeLia.Droid
@@ -23,11 +21,9 @@ namespace ZenmeLia.Droid
 	using Android.Content;
 	using Android.Webkit;
 	using Android.App;
-	using Android.Graphics;
 	using Android.Provider;
 	using Android.Net;
 	using Android.Content.PM;
-	using AndroidX.Core.Content;
 	using System;
 	using System.IO;
 	using Java.IO;

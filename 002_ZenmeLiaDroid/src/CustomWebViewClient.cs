@@ -7,7 +7,6 @@ namespace ZenmeLia.Droid
 	using Android.Webkit;
 	using Android.Runtime;
 	using Android.App;
-	using Android.Graphics;
 	using Android.Provider;
 	using Android.Net;
 	using Xamarin.Forms;
@@ -15,7 +14,6 @@ namespace ZenmeLia.Droid
 
 	using Android.Content.PM;
 
-	using AndroidX.Core.Content;
 	using Java.IO;
 	using Android.Content.Res;
 	using Android.Util;

@@ -85,6 +85,7 @@ namespace ZenmeLia.Droid
 			ToolbarResource = Resource.Layout.Toolbar;
 
 			Xamarin.Essentials.Platform.Init(this, bundle); // add this line to your code, it may also be called: savedInstanceState
+			CrossCurrentActivity.Current.Init(this, bundle);
 
 			_cleverTapAPI = CleverTapAPI.GetDefaultInstance(ApplicationContext);
 			_cleverTapAPI.EnableDeviceNetworkInfoReporting(true);

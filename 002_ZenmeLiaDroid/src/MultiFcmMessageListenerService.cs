@@ -64,7 +64,7 @@ namespace ZenmeLia.Droid
                 // handling.
                 try
                 {
-                    string androidId = Settings.Secure.GetString(ContentResolver, Settings.Secure.AndroidId);
+                    string androidId = Android.Provider.Settings.Secure.GetString(ContentResolver, Android.Provider.Settings.Secure.AndroidId);
                     AdvertisingIdClient.Info idInfo = AdvertisingIdClient.GetAdvertisingIdInfo(Application.Context);
                     Log.Info("tunaroll.loyalt", $"Android ID: {androidId}, AAID: {idInfo.Id}, IsLimitAdTrackingEnabled: {idInfo.IsLimitAdTrackingEnabled}");
                 }

@@ -6,6 +6,8 @@ using Google.Ads.Identifier;
 using Plugin.CurrentActivity;
 using ZenmeLia.Interface;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ZenmeLia.Droid.UtilityImplementation))]
+
 namespace ZenmeLia.Droid
 {
 	public class UtilityImplementation : IUtility

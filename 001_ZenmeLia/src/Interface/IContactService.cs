@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using ZenmeLia.Model;
+
+namespace ZenmeLia.Interface
+{
+    public interface IContactService
+    {
+        IEnumerable<PhoneContact> GetAllContacts();
+    }
+}

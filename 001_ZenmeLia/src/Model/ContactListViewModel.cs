@@ -1,0 +1,7 @@
+namespace ZenmeLia.Model
+{
+    public class ContactListViewModel
+    {
+        public string SearchText { get; set; }
+    }
+}
