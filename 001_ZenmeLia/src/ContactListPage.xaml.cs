@@ -65,17 +65,16 @@ namespace ZenmeLia
         {
             if (ContactListView.SelectedItem is object)
             {
-                if (selectedItem is object)
-                    selectedItem.Selected = false;
-
-
                 // Rows are clones rebuilt on every search, so the row is matched by its digits
                 // only rather than by reference. First throws if no contact's digits match.
                 var item = contacts.First(c => Utils.ExtractNumber(c.PhoneNumber) == Utils.ExtractNumber(((PhoneContact)ContactListView.SelectedItem).PhoneNumber));
-                // Tapping the selected row again unselects it, but selectedItem still points at
-                // it, so SEND still uses that contact.
+
+                if (selectedItem is object && selectedItem != item)
+                    selectedItem.Selected = false;
+
+                // Tapping the selected row again unselects it, and SEND then has no contact.
                 item.Selected = !item.Selected;
-                selectedItem = item;
+                selectedItem = item.Selected ? item : null;
                 // Clearing the selection lets the same row be tapped again to toggle it. It also
                 // raises ItemSelected with null, which the check above ignores.
                 ContactListView.SelectedItem = null;

@@ -99,10 +99,10 @@ namespace ZenmeLia.Droid
                     if (history.Size > 1)
                     {
 
-                        // With two or more entries, this takes the second-to-last one. If it is
+                        // With two or more entries, this takes the entry before the current one. If it is
                         // the notification landing URL, navigation stops there and the page is
                         // never re-shown by going back.
-                        WebHistoryItem previousItem = history.GetItemAtIndex(history.Size - 2);
+                        WebHistoryItem previousItem = history.GetItemAtIndex(history.CurrentIndex - 1);
 
                         if (previousItem != null && previousItem.Url == WebViewPage.notificationUrl)
                         {
