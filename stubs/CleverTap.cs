@@ -43,7 +43,7 @@ namespace Com.Clevertap.Android.Sdk
 
         static CleverTapAPI defaultInstance;
 
-        public static int DebugLevel { get; set; }
+        public static int DebugLevel { get; }
 
         public event EventHandler<CTPushNotificationEventArgs> CTPushNotification;
 

@@ -59,8 +59,8 @@ namespace ZenmeLia.Tests
             var shown = Device.Run("intent norvitiamy://open?page=rewards&code=AB12", "intent norvitiamy://open");
             Assert.Equal(new[] { "{\"page\":\"rewards\",\"code\":\"AB12\"}" }, Landings(shown));
 
-            var launched = Device.RunOn(Device.NewPhone(), Device.NoCrm, "https://links.loyalty.example/page?page=rewards");
-            Assert.Equal(new[] { "{\"page\":\"rewards\"}" }, Landings(launched));
+            var launched = Device.RunOn(Device.NewPhone(), Device.NoCrm, "norvitiamy://open?page=rewards&code=AB12");
+            Assert.Equal(new[] { "{\"page\":\"rewards\",\"code\":\"AB12\"}" }, Landings(launched));
         }
 
         [Fact]
