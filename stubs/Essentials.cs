@@ -16,6 +16,7 @@ namespace Xamarin.Essentials
     public static class Platform
     {
         static Activity activity;
+        static int nextRequestCode = 1000;
         static readonly Dictionary<int, TaskCompletionSource<bool>> requests = new Dictionary<int, TaskCompletionSource<bool>>();
 
         public static void Init(Activity activity, Bundle bundle) => Platform.activity = activity;
@@ -29,7 +30,7 @@ namespace Xamarin.Essentials
         internal static Task<bool> RequestPermissions(string[] permissions)
         {
             var request = new TaskCompletionSource<bool>();
-            var requestCode = requests.Count + 1000;
+            var requestCode = nextRequestCode++;
             requests[requestCode] = request;
             ActivityCompat.RequestPermissions(activity, permissions, requestCode);
             return request.Task;
