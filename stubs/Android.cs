@@ -69,6 +69,7 @@ namespace Android.App
         protected virtual void OnResume() { }
         protected virtual void OnPause() { }
         protected virtual void OnNewIntent(Intent intent) { }
+        protected virtual void OnDestroy() { }
         protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
         public virtual void OnBackPressed() => Finish();

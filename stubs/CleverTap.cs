@@ -78,7 +78,7 @@ namespace Com.Clevertap.Android.Sdk
         public void PushEvent(string eventName, IDictionary<string, Java.Lang.Object> eventActions) => Show($"PushEvent {eventName} {Format(eventActions)}");
         public void PushFcmRegistrationId(string fcmId, bool register) => Show($"PushFcmRegistrationId {fcmId} {register}");
         public void PushNotificationViewedEvent(Bundle extras) => Show("PushNotificationViewedEvent");
-        public void ShowAppInbox() => Show("ShowAppInbox");
+        public void ShowAppInbox(CTInboxStyleConfig styleConfig) => Show("ShowAppInbox tab=" + styleConfig.TabBackgroundColor);
         public void SetInboxMessageButtonListener(IInboxMessageButtonListener listener) { }
         public void SetInAppNotificationButtonListener(IInAppNotificationButtonListener listener) { }
         public void SetLocationForGeofences(Xamarin.Essentials.Location location, int sdkVersion) =>

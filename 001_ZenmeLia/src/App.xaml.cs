@@ -76,7 +76,9 @@ namespace ZenmeLia
                 foreach (string key in nvc.AllKeys)
                 {
                     // AllKeys holds each key once; a repeated key's values come back comma-joined.
-                    jsonData.Add(key, nvc[key]);
+                    // A token without '=' has no key and is left out.
+                    if (key != null)
+                        jsonData.Add(key, nvc[key]);
                 }
 
                 var sJson = Newtonsoft.Json.JsonConvert.SerializeObject(jsonData);

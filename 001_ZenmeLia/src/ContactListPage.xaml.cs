@@ -110,9 +110,9 @@ namespace ZenmeLia
 
                         if (shareCode is object && shareCode.success && shareCode.data is object && !string.IsNullOrEmpty(shareCode.data.RecordName))
                         {
-                            // messageTemplate must hold a {0} placeholder for the code. A
-                            // malformed template makes string.Format throw.
-                            var body = string.Format(shareObj.messageTemplate, shareCode.data.RecordName);
+                            // Each {0} in messageTemplate becomes the code; other braces stay
+                            // as they are.
+                            var body = shareObj.messageTemplate.Replace("{0}", shareCode.data.RecordName);
                             body = !string.IsNullOrWhiteSpace(body) ? HttpUtility.UrlEncode(body) : string.Empty;
                             // The page returns home whether or not WhatsApp could be opened,
                             // because the TryOpenAsync result is not checked.

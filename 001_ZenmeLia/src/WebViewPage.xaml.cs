@@ -214,9 +214,10 @@ new Action<string>((t) =>
                                    UserDialogs.Instance.Toast("Please grant the location permissions.", TimeSpan.FromSeconds(5));
                                }
 
-                               hybridWebView.CallJsFunction(callbackfunction, new double[] { latitude, longitude });
                            }
                            catch { }
+
+                           hybridWebView.CallJsFunction(callbackfunction, new double[] { latitude, longitude });
                        });
                    })
                    );
@@ -290,14 +291,14 @@ new Action<string>((t) =>
                     var paramName = nvc.Keys[i];
                     if (paramName == "eventname" || paramName == "eventalias" || paramName == "eventdescription")
                     {
-                        propertyValues += $"\"{nvc.Keys[i]}\":\"{nvc.GetValues(i)[0]}\",";
+                        propertyValues += $"\"{HttpUtility.JavaScriptStringEncode(nvc.Keys[i])}\":\"{HttpUtility.JavaScriptStringEncode(nvc.GetValues(i)[0])}\",";
                         eventNameIndex = i;
                         nvc.Remove(nvc.AllKeys[i]);
                         i--;
                     }
                     else if (eventNameIndex >= 0)
                     {
-                        propertyValues += $"\"{nvc.Keys[i]}\":\"{nvc.GetValues(i)[0]}\",";
+                        propertyValues += $"\"{HttpUtility.JavaScriptStringEncode(nvc.Keys[i])}\":\"{HttpUtility.JavaScriptStringEncode(nvc.GetValues(i)[0])}\",";
                         nvc.Remove(nvc.AllKeys[i]);
                         i--;
                     }
@@ -396,7 +397,7 @@ new Action<string>((t) =>
                     var generateCodeResult = await Utils.GenerateShareCode(Utils.ExtractNumber(shareObj.referrer), sendTo);
                     if (generateCodeResult != null && generateCodeResult.success && generateCodeResult.data != null && !string.IsNullOrEmpty(generateCodeResult.data.RecordName))
                     {
-                        var message = string.Format(shareObj.messageTemplate, generateCodeResult.data.RecordName);
+                        var message = shareObj.messageTemplate.Replace("{0}", generateCodeResult.data.RecordName);
                         message = !string.IsNullOrWhiteSpace(message) ? HttpUtility.UrlEncode(message) : string.Empty;
                         await Launcher.TryOpenAsync(new Uri($"https://wa.me/{sendTo}?text={message}"));
                     }

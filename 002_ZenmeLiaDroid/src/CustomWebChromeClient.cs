@@ -149,10 +149,17 @@ namespace ZenmeLia.Droid
 						  appActivity.StartActivity(chooserIntent, FILECHOOSER_RESULTCODE, OnActivityResult);
 					  }
 					  else
+					  {
+						  // The page is answered with nothing, so its file input opens again.
+						  mUploadMessage.OnReceiveValue(null);
+						  mUploadMessage = null;
 						  Acr.UserDialogs.UserDialogs.Instance.Toast("Please grant the camera and storage permissions.", TimeSpan.FromSeconds(5));
+					  }
 				  }
 				  catch (Exception exp)
 				  {
+					  mUploadMessage.OnReceiveValue(null);
+					  mUploadMessage = null;
 					  Toast.MakeText(appActivity, "Sorry, an error has occured. " + exp.Message, ToastLength.Short).Show();
 				  }
 			  });

@@ -248,7 +248,7 @@ namespace ZenmeLia.Droid
 			{
 				CTInboxStyleConfig inBoxStyle = new CTInboxStyleConfig();
 				inBoxStyle.TabBackgroundColor = "#ee1c3b";
-				_cleverTapAPI.ShowAppInbox();
+				_cleverTapAPI.ShowAppInbox(inBoxStyle);
 			});
 			MessagingCenter.Subscribe<WebViewPage, string>(this, "CT_PushChannel", (sender, arg) =>
 			{
@@ -350,6 +350,16 @@ namespace ZenmeLia.Droid
 			// Replacing Intent makes later reads of Intent see the newest deep link rather than
 			// the launch one.
 			Intent = intent;
+		}
+
+		// The renderer delegates are static and CleverTap is shared, so what OnCreate attached to
+		// them is released here; else they keep this activity alive and a push tap reaches it too.
+		protected override void OnDestroy()
+		{
+			XLabs.Forms.Controls.HybridWebViewRenderer.GetWebViewClientDelegate -= WebViewClientDelegate;
+			XLabs.Forms.Controls.HybridWebViewRenderer.GetWebChromeClientDelegate -= WebChromeClientDelegate;
+			_cleverTapAPI.CTPushNotification -= CTPushNotification;
+			base.OnDestroy();
 		}
 
 

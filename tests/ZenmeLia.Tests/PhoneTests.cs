@@ -44,6 +44,7 @@ namespace ZenmeLia.Tests
             var refused = Device.Run("deny CAMERA", "file");
             Assert.Contains("toast: Please grant the camera and storage permissions.", refused);
             Assert.DoesNotContain(refused, l => l.StartsWith("activity: start"));
+            Assert.Contains("webview: files null", refused);
         }
 
         [Fact]
@@ -56,8 +57,8 @@ namespace ZenmeLia.Tests
         [Fact]
         public void DeepLink_OpensPortalWithItsQueryAtLaunchOrWhileOpen()
         {
-            var shown = Device.Run("intent norvitiamy://open?page=rewards&code=AB12", "intent norvitiamy://open");
-            Assert.Equal(new[] { "{\"page\":\"rewards\",\"code\":\"AB12\"}" }, Landings(shown));
+            var shown = Device.Run("intent norvitiamy://open?page=rewards&code=AB12", "intent norvitiamy://open", "intent norvitiamy://open?page=news&share");
+            Assert.Equal(new[] { "{\"page\":\"rewards\",\"code\":\"AB12\"}", "{\"page\":\"news\"}" }, Landings(shown));
 
             var launched = Device.RunOn(Device.NewPhone(), Device.NoCrm, "norvitiamy://open?page=rewards&code=AB12");
             Assert.Equal(new[] { "{\"page\":\"rewards\",\"code\":\"AB12\"}" }, Landings(launched));

@@ -102,7 +102,7 @@ namespace ZenmeLia.Tests
         public void InboxAndChannels_AreShownAndMadeOneAKey()
         {
             var shown = Device.Run("js CT_ShowInbox", "js CT_PushChannel {\"promo\":\"Promotions\",\"news\":\"News\"}");
-            Assert.Contains("clevertap: ShowAppInbox", shown);
+            Assert.Contains("clevertap: ShowAppInbox tab=#ee1c3b", shown);
             Assert.Contains("clevertap: CreateNotificationChannel promo Promotions", shown);
             Assert.Contains("clevertap: CreateNotificationChannel news News", shown);
         }
