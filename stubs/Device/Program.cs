@@ -26,7 +26,7 @@ namespace Stubs
         static void Main(string[] args)
         {
             Phone.StartMainThread();
-            app = Assembly.Load("ZenmeLiaDroid");
+            app = Assembly.Load("ZenmeLia.Droid");
             activity = (Activity)Activator.CreateInstance(app.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true));
             if (args.Length > 0)
                 activity.Intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(args[0]));
