@@ -37,7 +37,6 @@ namespace ZenmeLia.Droid
 	using Java.IO;
 	using Android.Content.Res;
 	using Android.Util;
-	using Android.Content.PM;
 	using Android.Widget;
 	using ZenmeLia.Controls;
 	using Xamarin.Forms.Platform.Android;

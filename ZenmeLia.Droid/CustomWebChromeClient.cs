@@ -10,7 +10,6 @@ using Xamarin.Forms;
 using Acr.UserDialogs;
 using Xamarin.Essentials;
 using ZenmeLia.Helpers;
-using Xamarin.Essentials;
 
 namespace ZenmeLia.Droid
 {
@@ -24,12 +23,10 @@ namespace ZenmeLia.Droid
 	using Android.Provider;
 	using Android.Net;
 	using Android.Content.PM;
-	using System;
 	using System.IO;
 	using Java.IO;
 	using Android.Content.Res;
 	using Android.Util;
-	using Android.Content.PM;
 	using Android.Widget;
 
 	/// <summary>

@@ -17,7 +17,6 @@ namespace ZenmeLia.Droid
 	using Java.IO;
 	using Android.Content.Res;
 	using Android.Util;
-	using Android.Content.PM;
 	using Android.Widget;
 	using ZenmeLia.Controls;
 
