@@ -127,7 +127,7 @@ namespace ZenmeLia.Droid
 											   System.Globalization.CultureInfo.InvariantCulture);
 							// Parsed as local midnight, then converted to UTC epoch milliseconds.
 							// In UTC+8, "1990-05-15" becomes 1990-05-14T16:00Z = 642700800000.
-							profileUpdate.Add(keyValue.Key, new Java.Util.Date((long)date.ToUniversalTime().Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds));
+							profileUpdate.Add(keyValue.Key, new Java.Util.Date((long)date.ToUniversalTime().Subtract(DateTime.UnixEpoch).TotalMilliseconds));
 							continue;
 						}
 						catch
@@ -158,7 +158,7 @@ namespace ZenmeLia.Droid
 
 							DateTime date = DateTime.ParseExact(keyValue.Value, "yyyy-MM-dd",
 									   System.Globalization.CultureInfo.InvariantCulture);
-							profileUpdate.Add(keyValue.Key, new Java.Util.Date((long)date.ToUniversalTime().Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds));
+							profileUpdate.Add(keyValue.Key, new Java.Util.Date((long)date.ToUniversalTime().Subtract(DateTime.UnixEpoch).TotalMilliseconds));
 							continue;
 						}
 						catch
@@ -254,7 +254,7 @@ namespace ZenmeLia.Droid
 			{
 				// Notification channels exist only from API 26, so older devices skip this. Each
 				// key is a channel id and its value the channel name.
-				if ((int)Build.VERSION.SdkInt >= 26)
+				if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
 				{
 					Dictionary<string, string> objchannels = JsonConvert.DeserializeObject<Dictionary<string, string>>(arg);
 					foreach (KeyValuePair<string, string> keyValue in objchannels)
@@ -410,7 +410,7 @@ namespace ZenmeLia.Droid
 		{
 			// The "General" channel is created only on API 26 and above, where notifications need
 			// a channel.
-			if ((int)Build.VERSION.SdkInt >= 26)
+			if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
 			{
 
 				// set notifyBadge false if you don't want Android to add badges corresponding to the number of notifications received from that channel.

@@ -23,7 +23,7 @@ namespace ZenmeLia
             (MainPage as NavigationPage).BarBackgroundColor = Color.FromHex("#ee1c3b");
             (MainPage as NavigationPage).BarTextColor = Color.White;
 
-            OneSignal.Current.StartInit("YOUR_ONESIGNAL_APP_ID")
+            OneSignal.Current.StartInit(Settings.OneSignalID)
             .HandleNotificationOpened(inNotificationOpenedDelegate).EndInit();
             OneSignal.Current.ClearAndroidOneSignalNotifications();
         }

@@ -233,7 +233,7 @@ namespace Android.Net
 
 namespace Android.OS
 {
-    public enum BuildVersionCodes { Kitkat = 19, Lollipop = 21 }
+    public enum BuildVersionCodes { Kitkat = 19, Lollipop = 21, O = 26 }
 
     public static class Build
     {
