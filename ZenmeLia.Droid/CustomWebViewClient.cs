@@ -25,10 +25,10 @@ namespace ZenmeLia.Droid
 	/// </summary>
 	public class CustomWebViewClient : HybridWebViewRenderer.Client
     {
-		HybridWebViewRenderer tempWebHybrid;
+		HybridWebViewRenderer hybridWebViewRenderer;
 		public CustomWebViewClient(HybridWebViewRenderer webHybrid) : base(webHybrid)
 		{
-			tempWebHybrid = webHybrid;
+			hybridWebViewRenderer = webHybrid;
 		}
 
 		public override void OnPageFinished(Android.Webkit.WebView view, string url)
@@ -36,9 +36,9 @@ namespace ZenmeLia.Droid
 			base.OnPageFinished(view, url);
 			// Only the custom renderer's element is a CustomHybridWebView. The null-conditional
 			// skips an element of another type or none.
-			if (tempWebHybrid is CustomHybridWebViewRenderer) 
+			if (hybridWebViewRenderer is CustomHybridWebViewRenderer) 
 			{
-				var phoneHybridWebView = tempWebHybrid.Element as CustomHybridWebView;
+				var phoneHybridWebView = hybridWebViewRenderer.Element as CustomHybridWebView;
 				phoneHybridWebView?.CallAndroidPageFinishLoaded(url);
 			}
 		}

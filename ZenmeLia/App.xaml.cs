@@ -34,7 +34,7 @@ namespace ZenmeLia
             try
             {
                 Dictionary<string, object> jsonData = result.notification.payload.additionalData;
-                Dictionary<string, string> jsonData2 = new Dictionary<string, string>();
+                Dictionary<string, string> flatData = new Dictionary<string, string>();
 
                 string sJson = null;
 
@@ -45,10 +45,10 @@ namespace ZenmeLia
                         // Values are flattened to their ToString() text, so the portal always gets
                         // a flat string-to-string JSON object. A null value ends the handler
                         // through the empty catch, with no navigation.
-                        jsonData2.Add(kvp.Key, kvp.Value.ToString());
+                        flatData.Add(kvp.Key, kvp.Value.ToString());
                     }
 
-                    sJson = Newtonsoft.Json.JsonConvert.SerializeObject(jsonData2);
+                    sJson = Newtonsoft.Json.JsonConvert.SerializeObject(flatData);
                 }
 
                 if (sJson != null)
