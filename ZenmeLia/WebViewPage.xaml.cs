@@ -366,8 +366,7 @@ new Action<string>((t) =>
                     var permission = await Utils.CheckAndRequestPermissionAsync(new Permissions.ContactsRead());
                     if (permission)
                     {
-                        var stmp = new ContactListPage(shareObj);
-                        await Navigation.PushAsync(stmp);
+                        await Navigation.PushAsync(new ContactListPage(shareObj));
                     }
                     else
                     {
